@@ -1,0 +1,44 @@
+using System.Linq;
+using System.Threading.Tasks;
+using NationalInstruments.LicenseManagement.NilmCompatibility.V1;
+
+namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
+{
+  /// <summary>
+  /// The handler's branches for what the stand-in never finds, through a client that finds it.
+  /// </summary>
+  public sealed class LicenseServerRequestHandlerTests
+  {
+    private readonly LicenseServerRequestHandler _handler =
+      new LicenseServerRequestHandler(new LicenseServer(null), new RecordingLogger()) { NilmClientAdapterFactory = new FindingClientAdapter() };
+
+    [Fact]
+    public async Task Checkout_KeepsTheComplianceReportsOfItsSessionWithItsResults()
+    {
+      string sessionId = (await _handler.CreateSession(new CreateSessionRequest(), null)).SessionId;
+      string id = (await _handler.Checkout(new V1.CheckoutRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("granted") } }, null)).Id;
+
+      V1.CheckoutResult result = (await _handler.GetCheckoutResult(new GetCheckoutResultRequest { Id = id, CheckoutData = JobTests.Item("granted") }, null)).CheckoutResult;
+
+      Assert.Equal(V1.CheckoutStatus.Success, result.Status);
+      Assert.Equal("granted", Assert.Single(result.ComplianceData).ComponentName);
+    }
+
+    [Fact]
+    public async Task Queries_ConvertWhatTheClientFinds()
+    {
+      string sessionId = (await _handler.CreateSession(new CreateSessionRequest(), null)).SessionId;
+
+      var vla = (await _handler.GetVlaPolicyValue(new GetVlaPolicyValueRequest { SessionId = sessionId, ClientPolicyVersion = 3 }, null)).Result;
+      Assert.Equal((string.Empty, true, 3, false, string.Empty, V1.VlaPolicyStatus.Timeout), (vla[0].ServerName, vla[0].HasServerPolicyVersion, vla[0].ServerPolicyVersion, vla[0].HasResultInt, vla[0].ResultString, vla[0].Status));
+      Assert.Equal(("server", false, true, 42, "value"), (vla[1].ServerName, vla[1].HasServerPolicyVersion, vla[1].HasResultInt, vla[1].ResultInt, vla[1].ResultString));
+
+      Assert.Equal("Lovelace", (await _handler.GetCurrentUserInfo(new GetCurrentUserInfoRequest(), null)).UserInfo.LastName);
+      V1.PackageInfo package = (await _handler.GetPackageInfoForComponent(new GetPackageInfoForComponentRequest { ComponentName = "component", Version = "5.1.2" }, null)).PackageInfos.Single();
+      Assert.Equal(("suite", "5.1.2", "component"), (package.PackageName, package.PackageVersion, package.ProductName));
+      GetSerialNumberResponse serial = await _handler.GetSerialNumber(new GetSerialNumberRequest { LicenseName = "licence", Version = "5.1" }, null);
+      Assert.Equal((true, "SN-1", "5.1.0"), (serial.IsSerialNumberFound, serial.SerialNumberInfo.SerialNumber, serial.SerialNumberInfo.Version));
+      Assert.Equal(string.Empty, (await _handler.GetEntitlementLineId(new GetEntitlementLineIdRequest { LicenseName = "licence", Version = "5.1" }, null)).EntitlementLineId);
+    }
+  }
+}
