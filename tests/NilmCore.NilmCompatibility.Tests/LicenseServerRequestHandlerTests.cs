@@ -9,19 +9,39 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
   /// </summary>
   public sealed class LicenseServerRequestHandlerTests
   {
-    private readonly LicenseServerRequestHandler _handler =
-      new LicenseServerRequestHandler(new LicenseServer(null), new RecordingLogger()) { NilmClientAdapterFactory = new FindingClientAdapter() };
+    private readonly FindingClientAdapter _clientAdapter = new FindingClientAdapter();
+
+    private readonly LicenseServerRequestHandler _handler;
+
+    public LicenseServerRequestHandlerTests()
+    {
+      _handler = new LicenseServerRequestHandler(new LicenseServer(null), new RecordingLogger()) { NilmClientAdapterFactory = _clientAdapter };
+    }
 
     [Fact]
     public async Task Checkout_KeepsTheComplianceReportsOfItsSessionWithItsResults()
     {
       string sessionId = (await _handler.CreateSession(new CreateSessionRequest(), null)).SessionId;
-      string id = (await _handler.Checkout(new V1.CheckoutRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("granted") } }, null)).Id;
+      string id = (await _handler.Checkout(new V1.CheckoutRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("granted") }, DemoStartMode = V1.DemoStartMode.BeginOnlySameVersionDemo }, null)).Id;
 
       V1.CheckoutResult result = (await _handler.GetCheckoutResult(new GetCheckoutResultRequest { Id = id, CheckoutData = JobTests.Item("granted") }, null)).CheckoutResult;
 
       Assert.Equal(V1.CheckoutStatus.Success, result.Status);
       Assert.Equal("granted", Assert.Single(result.ComplianceData).ComponentName);
+      Assert.Equal("Checkout granted BeginOnlySameVersionDemo", Assert.Single(_clientAdapter.Calls));
+    }
+
+    [Fact]
+    public async Task Calls_ReachTheClient()
+    {
+      string sessionId = (await _handler.CreateSession(new CreateSessionRequest(), null)).SessionId;
+
+      await _handler.Checkin(new CheckinRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("in") } }, null);
+      await _handler.CheckinUsingServerProduct(new CheckinUsingServerProductRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("served") } }, null);
+      await _handler.ReloadLicenseInformation(new ReloadLicenseInformationRequest(), null);
+
+      Assert.Equal(new[] { "Checkin in", "CheckinUsingServerProduct served", "ReloadLicenseInformation" }, _clientAdapter.Calls);
+      Assert.True((await _handler.IsBlockedGuest(new IsBlockedGuestRequest { SessionId = sessionId, ShowUi = true }, null)).IsBlockedGuest);
     }
 
     [Fact]
@@ -38,6 +58,8 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
       Assert.Equal(("suite", "5.1.2", "component"), (package.PackageName, package.PackageVersion, package.ProductName));
       GetSerialNumberResponse serial = await _handler.GetSerialNumber(new GetSerialNumberRequest { LicenseName = "licence", Version = "5.1" }, null);
       Assert.Equal((true, "SN-1", "5.1.0"), (serial.IsSerialNumberFound, serial.SerialNumberInfo.SerialNumber, serial.SerialNumberInfo.Version));
+      serial = await _handler.GetSerialNumberForServerCheckout(new GetSerialNumberRequest { LicenseName = "licence", Version = "5.1" }, null);
+      Assert.Equal("licence served", serial.SerialNumberInfo.LicenseName);
       Assert.Equal(string.Empty, (await _handler.GetEntitlementLineId(new GetEntitlementLineIdRequest { LicenseName = "licence", Version = "5.1" }, null)).EntitlementLineId);
     }
   }

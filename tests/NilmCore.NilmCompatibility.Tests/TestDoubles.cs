@@ -85,6 +85,8 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
 
     public string GetEntitlementLineId(string licenseName, Version version) => null;
 
+    public List<string> Calls { get; } = new List<string>();
+
     public IProducerConsumerCollection<string> ComplianceDataConsumer { get; private set; }
 
     public void AddComplianceDataConsumer(IProducerConsumerCollection<string> complianceDataConsumer) => ComplianceDataConsumer = complianceDataConsumer;
@@ -95,6 +97,7 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
     public INilmCheckoutResultsAdapter Checkout(IEnumerable<CheckoutRequest> checkoutRequests, DemoStartMode demoStartMode)
     {
       CheckoutRequest request = checkoutRequests.First();
+      Calls.Add($"Checkout {request.RequestName} {demoStartMode}");
       ComplianceDataConsumer.TryAdd($"{{\"ComponentName\":\"{request.RequestName}\",\"ComponentVersion\":{{}},\"ComponentData\":[]}}");
       return new GrantedResults(request);
     }
@@ -103,15 +106,15 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
 
     public INilmCheckoutResultsAdapter CheckoutUsingServerProduct(IEnumerable<CheckoutRequest> checkoutRequests) => throw new NotSupportedException();
 
-    public void Checkin(IEnumerable<CheckoutRequest> checkinRequests) => throw new NotSupportedException();
+    public void Checkin(IEnumerable<CheckoutRequest> checkinRequests) => Calls.Add("Checkin " + checkinRequests.Single().RequestName);
 
-    public void CheckinUsingServerProduct(IEnumerable<CheckoutRequest> checkinRequests) => throw new NotSupportedException();
+    public void CheckinUsingServerProduct(IEnumerable<CheckoutRequest> checkinRequests) => Calls.Add("CheckinUsingServerProduct " + checkinRequests.Single().RequestName);
 
-    public bool IsBlockedGuest(bool showUi) => throw new NotSupportedException();
+    public bool IsBlockedGuest(bool showUi) => showUi;
 
-    public void ReloadLicenseInformation() => throw new NotSupportedException();
+    public void ReloadLicenseInformation() => Calls.Add("ReloadLicenseInformation");
 
-    public bool GetSerialNumberForServerCheckout(string licenseName, Version version, out SerialNumberInfo serialNumberInfo) => throw new NotSupportedException();
+    public bool GetSerialNumberForServerCheckout(string licenseName, Version version, out SerialNumberInfo serialNumberInfo) => GetSerialNumber(licenseName + " served", version, out serialNumberInfo);
 
     public INilmCheckoutResultsAdapter StartLicensingWizard(IReadOnlyList<CheckoutRequest> checkoutRequests, CustomWizardInfo customInfo, CultureInfo locale, out IWizardResponseAdapter wizardResponseAdapter) => throw new NotSupportedException();
   }
