@@ -30,18 +30,26 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
       string keyFileId = "nilm-tests-" + Guid.NewGuid().ToString("N");
       string programPath = typeof(LicenseServer).Assembly.Location;
       using Process process = Process.Start("dotnet", new[] { programPath, keyFileId });
-      string keyFileName = keyFileId + ".txt";
-      SpinWait.SpinUntil(() => File.Exists(ServerFixture.KeyFilePath(keyFileName)) && ServerFixture.ReadKeyFile(keyFileName).Length > 0, 30000);
-      var channel = new Channel("localhost", int.Parse(ServerFixture.ReadKeyFile(keyFileName)), ChannelCredentials.Insecure);
-      var client = new NilmCompatibilityService.NilmCompatibilityServiceClient(channel);
+      try
+      {
+        string keyFileName = keyFileId + ".txt";
+        SpinWait.SpinUntil(() => File.Exists(ServerFixture.KeyFilePath(keyFileName)) && ServerFixture.ReadKeyFile(keyFileName).Length > 0, 30000);
+        var channel = new Channel("localhost", int.Parse(ServerFixture.ReadKeyFile(keyFileName)), ChannelCredentials.Insecure);
+        var client = new NilmCompatibilityService.NilmCompatibilityServiceClient(channel);
 
-      Assert.NotEmpty(client.CreateSession(new CreateSessionRequest()).SessionId);
-      client.Shutdown(new ShutdownRequest());
+        Assert.NotEmpty(client.CreateSession(new CreateSessionRequest()).SessionId);
+        client.Shutdown(new ShutdownRequest());
 
-      Assert.True(process.WaitForExit(30000));
-      Assert.Equal(0, process.ExitCode);
-      Assert.False(File.Exists(ServerFixture.KeyFilePath(keyFileName)));
-      await channel.ShutdownAsync();
+        Assert.True(process.WaitForExit(30000));
+        Assert.Equal(0, process.ExitCode);
+        Assert.False(File.Exists(ServerFixture.KeyFilePath(keyFileName)));
+        await channel.ShutdownAsync();
+      }
+      finally
+      {
+        // A server that did not stop is ended, so that it does not outlive the test run.
+        process.Kill();
+      }
     }
 
     [Fact]
