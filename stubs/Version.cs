@@ -1,6 +1,7 @@
 // Stand-in for the licence-manager client library's version type (see README.md).
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace NationalInstruments.LicenseManagement.NilmCompatibility
 {
@@ -13,13 +14,18 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
     /// Parses "major.minor" (tiny 0) or "major.minor.tiny"; any other form throws.
     /// </summary>
     public Version(string version)
-      : this(Part(version, 0), Part(version, 1), Part(version, 2))
+      : this(Parse(version))
+    {
+    }
+
+    private Version(short[] parts)
+      : this(parts[0], parts[1], parts[2])
     {
     }
 
     public override string ToString() => $"{Major}.{Minor}.{Tiny}";
 
-    private static short Part(string version, int index)
+    private static short[] Parse(string version)
     {
       string[] parts = version.Split('.');
       if (parts.Length < 2 || parts.Length > 3)
@@ -27,7 +33,9 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
         throw new FormatException($"'{version}' is not a version of the form major.minor[.tiny].");
       }
 
-      return index < parts.Length ? short.Parse(parts[index], NumberStyles.None, CultureInfo.InvariantCulture) : (short)0;
+      return new[] { parts[0], parts[1], parts.Length == 3 ? parts[2] : "0" }
+        .Select(part => short.Parse(part, NumberStyles.None, CultureInfo.InvariantCulture))
+        .ToArray();
     }
   }
 }
