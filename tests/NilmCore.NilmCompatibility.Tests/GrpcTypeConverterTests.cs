@@ -41,7 +41,7 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
     [Fact]
     public void CheckoutData_ClientIdTakesPrecedenceOverRequestType()
     {
-      CheckoutRequest request = _converter.ConvertGrpcCheckoutDataToNilmCheckoutRequest(JobTests.Item("name", V1.RequestType.Family, "client"));
+      CheckoutRequest request = _converter.ConvertGrpcCheckoutDataToNilmCheckoutRequest(NilmCompatibilityServiceTests.Item("name", V1.RequestType.Family, "client"));
 
       Assert.Equal(new CheckoutRequest("name", new Version(2, 1, 0), "client"), request);
       Assert.Equal(RequestType.Permanent, request.RequestType);

@@ -22,9 +22,9 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
     public async Task Checkout_KeepsTheComplianceReportsOfItsSessionWithItsResults()
     {
       string sessionId = (await _handler.CreateSession(new CreateSessionRequest(), null)).SessionId;
-      string id = (await _handler.Checkout(new V1.CheckoutRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("granted") }, DemoStartMode = V1.DemoStartMode.BeginOnlySameVersionDemo }, null)).Id;
+      string id = (await _handler.Checkout(new V1.CheckoutRequest { SessionId = sessionId, CheckoutData = { NilmCompatibilityServiceTests.Item("granted") }, DemoStartMode = V1.DemoStartMode.BeginOnlySameVersionDemo }, null)).Id;
 
-      V1.CheckoutResult result = (await _handler.GetCheckoutResult(new GetCheckoutResultRequest { Id = id, CheckoutData = JobTests.Item("granted") }, null)).CheckoutResult;
+      V1.CheckoutResult result = (await _handler.GetCheckoutResult(new GetCheckoutResultRequest { Id = id, CheckoutData = NilmCompatibilityServiceTests.Item("granted") }, null)).CheckoutResult;
 
       Assert.Equal(V1.CheckoutStatus.Success, result.Status);
       Assert.Equal("granted", Assert.Single(result.ComplianceData).ComponentName);
@@ -36,8 +36,8 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
     {
       string sessionId = (await _handler.CreateSession(new CreateSessionRequest(), null)).SessionId;
 
-      await _handler.Checkin(new CheckinRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("in") } }, null);
-      await _handler.CheckinUsingServerProduct(new CheckinUsingServerProductRequest { SessionId = sessionId, CheckoutData = { JobTests.Item("served") } }, null);
+      await _handler.Checkin(new CheckinRequest { SessionId = sessionId, CheckoutData = { NilmCompatibilityServiceTests.Item("in") } }, null);
+      await _handler.CheckinUsingServerProduct(new CheckinUsingServerProductRequest { SessionId = sessionId, CheckoutData = { NilmCompatibilityServiceTests.Item("served") } }, null);
       await _handler.ReloadLicenseInformation(new ReloadLicenseInformationRequest(), null);
 
       Assert.Equal(new[] { "Checkin in", "CheckinUsingServerProduct served", "ReloadLicenseInformation" }, _clientAdapter.Calls);

@@ -10,15 +10,15 @@ using NationalInstruments.LicenseManagement.NilmCompatibility.V1;
 namespace NationalInstruments.LicenseManagement.NilmCompatibility.Tests
 {
   /// <summary>
-  /// One test a job, over gRPC against the started server and the stand-in client library.
+  /// The service's RPCs over gRPC, against the started server and the stand-in client library.
   /// </summary>
-  public sealed class JobTests : IClassFixture<ServerFixture>
+  public sealed class NilmCompatibilityServiceTests : IClassFixture<ServerFixture>
   {
     private readonly ServerFixture _fixture;
 
     private readonly NilmCompatibilityService.NilmCompatibilityServiceClient _client;
 
-    public JobTests(ServerFixture fixture)
+    public NilmCompatibilityServiceTests(ServerFixture fixture)
     {
       _fixture = fixture;
       _client = fixture.Client;
